@@ -1,0 +1,289 @@
+using App.Strings;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Events;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Events;
+using ResultDialogs;
+using RvFamilyPurge;
+using RvFamilyPurge.DataModels;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows;
+
+namespace FamilyPurge
+{
+	internal class FilePurgeJob
+	{
+		private static Autodesk.Revit.DB.Document _document;
+
+		private static Autodesk.Revit.ApplicationServices.Application _application;
+
+		private static UIApplication _uiApplication;
+
+		/// <summary>
+		/// Stores the context in static fields so PurgeFiles can open files through the same
+		/// application and record the project path. Each run overwrites all three.
+		/// </summary>
+		public static void Execute(Autodesk.Revit.DB.Document doc, Autodesk.Revit.ApplicationServices.Application app, UIApplication uiApp)
+		{
+			_document = doc;
+			_application = app;
+			_uiApplication = uiApp;
+			List<string> list = CollectFamilyFiles();
+			// With no matching files, only a message is shown. No log file is created and no
+			// handlers are attached.
+			bool flag = !list.Any<string>();
+			if (flag)
+			{
+				MessageBox.Show(LocalizedStrings.GetString84(), LocalizedStrings.GetString12(), MessageBoxButton.OK, MessageBoxImage.Information);
+			}
+			else
+			{
+				// A true result stops the run before any logging or event hooks.
+				bool flag2 = FamilyPurgeHelper.CloseUnviewedFamilyDocuments(_document, app);
+				if (flag2)
+				{
+					MessageBox.Show(LocalizedStrings.GetString85(), LocalizedStrings.GetString12(), MessageBoxButton.OK, MessageBoxImage.Information);
+				}
+				else
+				{
+					// Resets the flag so failure handling from an earlier run does not carry over.
+					FamilyPurgeHelper.FailuresHandled = false;
+					List<FamInfo> list2 = new List<FamInfo>();
+					string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
+					string text = DateTime.Now.ToString(LocalizedStrings.GetString86());
+					// Each run gets its own log file in My Documents, named with a timestamp.
+					FamilyPurgeHelper.LogFilePath = System.IO.Path.Combine(folderPath, LocalizedStrings.GetString87() + text + LocalizedStrings.GetString88());
+					// WriteAllText creates the file or replaces it. Later AppendLog calls add to
+					// it.
+					File.WriteAllText(FamilyPurgeHelper.LogFilePath, FamilyPurgeHelper.GetLogPrefix() + LocalizedStrings.GetString89());
+					// These handlers are attached only for the length of the batch and detached
+					// again once PurgeFiles returns.
+					app.FailuresProcessing += FamilyPurgeHelper.OnFailuresProcessing;
+					RvFamilyPurge.App.Core.n.DialogBoxShowing += FamilyPurgeHelper.OnDialogBoxShowing;
+					x318f93524337b7dc.ProgressDialog notificationWindow = x693e9b746503e337.RevitUtilities.xfaae7cba24429f33();
+					notificationWindow.xe1ddd7a9308e78fb(RvFamilyPurge.App.Core, LocalizedStrings.GetString90(), list.Count, LocalizedStrings.GetString12(), null, null);
+					RvFamilyPurge.App.Core.T = PurgeTypes.WorkflowState.Processing;
+					// True means the batch finished or stopped at the handle limit. False means
+					// the user cancelled.
+					bool flag3 = PurgeFiles(list, list2);
+					if (flag3)
+					{
+						RvFamilyPurge.App.Data.Executed = true;
+						RvFamilyPurge.App.Pending = PurgeTypes.PendingAction.Completed;
+						FamilyPurgeHelper.AppendLog(LocalizedStrings.GetString91(), null);
+					}
+					else
+					{
+						RvFamilyPurge.App.Pending = PurgeTypes.PendingAction.Cancelled;
+						RvFamilyPurge.App.Core.T = PurgeTypes.WorkflowState.Cancelled;
+						FamilyPurgeHelper.AppendLog(LocalizedStrings.GetString92(), null);
+					}
+					notificationWindow.x271e752e7dda3047();
+					app.FailuresProcessing -= FamilyPurgeHelper.OnFailuresProcessing;
+					RvFamilyPurge.App.Core.n.DialogBoxShowing -= FamilyPurgeHelper.OnDialogBoxShowing;
+					bool flag4 = list2.Any<FamInfo>();
+					if (flag4)
+					{
+						RvFamilyPurge.App.Core.x934aeb1f3e065173(new ResultWindow(list2), false);
+					}
+					// Closes every family document still open, including any that PurgeFiles left
+					// open because the document became invalid.
+					foreach (Autodesk.Revit.DB.Document document in app.Documents)
+					{
+						bool isFamilyDocument = document.IsFamilyDocument;
+						if (isFamilyDocument)
+						{
+							FamilyPurgeHelper.CloseDocument(document);
+						}
+					}
+					RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.m);
+					bool flag5 = RvFamilyPurge.App.OpenWindow != null;
+					if (flag5)
+					{
+						RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.m);
+					}
+				}
+			}
+		}
+
+		private static bool PurgeFiles(List<string> files, List<FamInfo> failed)
+		{
+			x318f93524337b7dc.ProgressDialog notificationWindow = x693e9b746503e337.RevitUtilities.xfaae7cba24429f33();
+			// Compact is set so the saved file is rewritten and shrinks after purging.
+			SaveOptions saveOptions = new SaveOptions
+			{
+				Compact = true
+			};
+			IFamilyLoadOptions familyLoadOptions = new PurgeTypes.FamilyLoadOptions();
+			foreach (string text in files)
+			{
+				// Past the handle limit the remaining files are skipped. The result is still true,
+				// so the run is recorded as completed rather than cancelled.
+				bool flag = FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount;
+				if (flag)
+				{
+					notificationWindow.x271e752e7dda3047();
+					return true;
+				}
+				bool flag2 = notificationWindow.xa87e6872751523b6();
+				if (flag2)
+				{
+					notificationWindow.x271e752e7dda3047();
+					return false;
+				}
+				FileInfo fileInfo = new FileInfo(text);
+				string fileNameWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(text);
+				// Missing and read-only files are reported only in the progress dialog, not in the
+				// log.
+				bool flag3 = !fileInfo.Exists;
+				if (flag3)
+				{
+					notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString93() + fileNameWithoutExtension);
+				}
+				else
+				{
+					bool isReadOnly = fileInfo.IsReadOnly;
+					if (isReadOnly)
+					{
+						notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString94() + fileNameWithoutExtension);
+					}
+					else
+					{
+						bool flag4;
+						try
+						{
+							// Reads the file header without opening the family. A file that cannot
+							// be read is reported and skipped.
+							BasicFileInfo basicFileInfo = BasicFileInfo.Extract(text);
+							flag4 = basicFileInfo.IsSavedInCurrentVersion;
+						}
+						catch
+						{
+							notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString96() + fileNameWithoutExtension);
+							continue;
+						}
+						bool flag5 = !flag4;
+						// Files not saved in the current version are skipped, so saving never
+						// upgrades them.
+						if (flag5)
+						{
+							notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString95() + fileNameWithoutExtension);
+						}
+						else
+						{
+							Autodesk.Revit.DB.Document document = null;
+							try
+							{
+								document = _application.OpenDocumentFile(text);
+								bool flag6 = document == null;
+								if (flag6)
+								{
+									// A null document is skipped without any report.
+									continue;
+								}
+							}
+							catch (Exception)
+							{
+								// The open failed, so document is still null here: CatName stays
+								// null and DocKey is the host project's path. The file is logged
+								// below but not purged.
+								FamInfo item = new FamInfo
+								{
+									Name = fileNameWithoutExtension,
+									Cleaned = false,
+									DocKey = _document.PathName,
+									CatName = document?.OwnerFamily?.Category?.Name
+								};
+								failed.Add(item);
+							}
+							FamilyPurgeHelper.AppendLog(LocalizedStrings.GetString97() + fileNameWithoutExtension, null);
+							// The progress update also returns the cancel state, so cancellation
+							// is checked once per file.
+							bool flag7 = notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString98() + fileNameWithoutExtension) == x672665911842c64b.ProgressStatus.Cancelled;
+							if (flag7)
+							{
+								notificationWindow.x271e752e7dda3047();
+								return false;
+							}
+							bool flag8 = document == null;
+							if (!flag8)
+							{
+								FamilyPurgeHelper.PurgeFamilies(document, familyLoadOptions, null);
+								// If purging leaves the document invalid, it is neither saved nor
+								// closed here.
+								bool flag9 = !document.IsValidObject;
+								if (!flag9)
+								{
+									// The file can become read-only while it is open. In that case
+									// the document is closed without saving.
+									string pathName = document.PathName;
+									bool flag10 = !string.IsNullOrEmpty(pathName);
+									if (flag10)
+									{
+										FileInfo fileInfo2 = new FileInfo(pathName);
+										bool isReadOnly2 = fileInfo2.IsReadOnly;
+										if (isReadOnly2)
+										{
+											FamilyPurgeHelper.CloseDocument(document);
+											continue;
+										}
+									}
+									try
+									{
+										// A file-access failure on save is ignored, and the
+										// document is still closed on the next line.
+										document.Save(saveOptions);
+									}
+									catch (Autodesk.Revit.Exceptions.FileAccessException)
+									{
+									}
+									FamilyPurgeHelper.CloseDocument(document);
+								}
+							}
+						}
+					}
+				}
+			}
+			bool flag11 = FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount;
+			if (flag11)
+			{
+				RvFamilyPurge.App.Core.x934aeb1f3e065173(new ConfirmWindow(), false);
+			}
+			notificationWindow.x271e752e7dda3047();
+			return true;
+		}
+
+		private static List<string> CollectFamilyFiles()
+		{
+			List<string> list = new List<string>();
+			foreach (string path in RvFamilyPurge.App.Data.MainModel.FoldersToPurge)
+			{
+				List<string> list2 = new List<string>();
+				bool purgeSubfolders = RvFamilyPurge.App.Data.MainModel.PurgeSubfolders;
+				if (purgeSubfolders)
+				{
+					// Folders are searched one after another and the results are appended without
+					// removing duplicates. With subfolders on, a file under two chosen folders is
+					// processed twice.
+					list2 = Directory.GetFiles(path, LocalizedStrings.GetString99(), System.IO.SearchOption.AllDirectories).ToList<string>();
+				}
+				else
+				{
+					list2 = Directory.GetFiles(path, LocalizedStrings.GetString99()).ToList<string>();
+				}
+				bool skipBackups = RvFamilyPurge.App.Data.MainModel.SkipBackups;
+				if (skipBackups)
+				{
+					// Files with a version suffix count as backups and are dropped.
+					list2 = list2.Where(new Func<string, bool>(file => !FamilyPurgeHelper.HasVersionSuffix(file))).ToList<string>();
+				}
+				list.AddRange(list2);
+			}
+			return list;
+		}
+	}
+}

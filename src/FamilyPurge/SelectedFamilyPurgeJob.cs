@@ -1,0 +1,249 @@
+using App.Strings;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Events;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Events;
+using ResultDialogs;
+using RvFamilyPurge;
+using RvFamilyPurge.DataModels;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Windows;
+
+namespace FamilyPurge
+{
+	internal class SelectedFamilyPurgeJob
+	{
+		/// <summary>
+		/// Follows the same run sequence as FilePurgeJob.Execute, but works on the families ticked
+		/// in the open project instead of files on disk.
+		/// </summary>
+		public static void ExecuteSelected(Autodesk.Revit.DB.Document doc, Autodesk.Revit.ApplicationServices.Application app, UIApplication uiApp)
+		{
+			bool flag = FamilyPurgeHelper.CloseUnviewedFamilyDocuments(doc, app);
+			if (flag)
+			{
+				MessageBox.Show(LocalizedStrings.GetString85(), LocalizedStrings.GetString12(), MessageBoxButton.OK, MessageBoxImage.Information);
+			}
+			else
+			{
+				List<FamInfo> list = new List<FamInfo>();
+				FamilyPurgeHelper.FailuresHandled = false;
+				string text = DateTime.Now.ToString(LocalizedStrings.GetString86());
+				string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
+				FamilyPurgeHelper.LogFilePath = System.IO.Path.Combine(folderPath, LocalizedStrings.GetString87() + text + LocalizedStrings.GetString100());
+				File.WriteAllText(FamilyPurgeHelper.LogFilePath, FamilyPurgeHelper.GetLogPrefix() + LocalizedStrings.GetString89());
+				app.FailuresProcessing += FamilyPurgeHelper.OnFailuresProcessing;
+				RvFamilyPurge.App.Core.n.DialogBoxShowing += FamilyPurgeHelper.OnDialogBoxShowing;
+				x318f93524337b7dc.ProgressDialog notificationWindow = x693e9b746503e337.RevitUtilities.xfaae7cba24429f33();
+				// The progress total is the number of ticked families.
+				notificationWindow.xe1ddd7a9308e78fb(RvFamilyPurge.App.Core, LocalizedStrings.GetString90(), RvFamilyPurge.App.Data.FamModel.AllChecked.Count, LocalizedStrings.GetString12(), null, null);
+				RvFamilyPurge.App.Core.T = PurgeTypes.WorkflowState.Processing;
+				bool flag2 = PurgeSelectedFamilies(doc, list);
+				if (flag2)
+				{
+					RvFamilyPurge.App.Data.Executed = true;
+					RvFamilyPurge.App.Pending = PurgeTypes.PendingAction.Completed;
+					FamilyPurgeHelper.AppendLog(LocalizedStrings.GetString91(), null);
+				}
+				else
+				{
+					RvFamilyPurge.App.Pending = PurgeTypes.PendingAction.Cancelled;
+					RvFamilyPurge.App.Core.T = PurgeTypes.WorkflowState.Cancelled;
+					FamilyPurgeHelper.AppendLog(LocalizedStrings.GetString92(), null);
+				}
+				notificationWindow.x271e752e7dda3047();
+				app.FailuresProcessing -= FamilyPurgeHelper.OnFailuresProcessing;
+				RvFamilyPurge.App.Core.n.DialogBoxShowing -= FamilyPurgeHelper.OnDialogBoxShowing;
+				bool flag3 = list.Any<FamInfo>();
+				if (flag3)
+				{
+					RvFamilyPurge.App.Core.x934aeb1f3e065173(new ResultWindow(list), false);
+				}
+				foreach (Autodesk.Revit.DB.Document document in app.Documents)
+				{
+					bool isFamilyDocument = document.IsFamilyDocument;
+					if (isFamilyDocument)
+					{
+						FamilyPurgeHelper.CloseDocument(document);
+					}
+				}
+				RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.m);
+				bool flag4 = RvFamilyPurge.App.OpenWindow != null;
+				if (flag4)
+				{
+					RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.m);
+				}
+			}
+		}
+
+		private static bool PurgeSelectedFamilies(Autodesk.Revit.DB.Document doc, List<FamInfo> failed)
+		{
+			x318f93524337b7dc.ProgressDialog notificationWindow = x693e9b746503e337.RevitUtilities.xfaae7cba24429f33();
+			ObservableCollection<FamInfo> allChecked = RvFamilyPurge.App.Data?.FamModel?.AllChecked;
+			bool flag = allChecked == null;
+			bool result;
+			if (flag)
+			{
+				notificationWindow.x271e752e7dda3047();
+				result = false;
+			}
+			else
+			{
+				IFamilyLoadOptions familyLoadOptions = new PurgeTypes.FamilyLoadOptions();
+				for (int i = 0; i < allChecked.Count; i++)
+				{
+					bool flag2 = FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount;
+					if (flag2)
+					{
+						notificationWindow.x271e752e7dda3047();
+						return true;
+					}
+					bool flag3 = notificationWindow.xa87e6872751523b6();
+					if (flag3)
+					{
+						notificationWindow.x271e752e7dda3047();
+						return false;
+					}
+					FamInfo fam = allChecked[i];
+					bool flag4 = fam == null;
+					if (!flag4)
+					{
+						bool flag5 = notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString98() + fam.Name) == x672665911842c64b.ProgressStatus.Cancelled;
+						if (flag5)
+						{
+							notificationWindow.x271e752e7dda3047();
+							return false;
+						}
+						Element element = null;
+						try
+						{
+							// Builds the id from the stored IdInt. If the lookup throws, or finds
+							// no valid element, the family is treated as already cleaned and
+							// recorded as cleaned.
+							element = doc.GetElement(new ElementId((long)fam.IdInt));
+						}
+						catch (Exception)
+						{
+							fam.Cleaned = true;
+							fam.IsChecked = false;
+							AddCleanedItem(fam);
+							continue;
+						}
+						bool flag6 = element == null || !element.IsValidObject;
+						if (flag6)
+						{
+							fam.Cleaned = true;
+							fam.IsChecked = false;
+							AddCleanedItem(fam);
+						}
+						else
+						{
+							Family family = element as Family;
+							bool flag7 = family == null;
+							// Elements that are not families are skipped. They are not marked
+							// cleaned or failed.
+							if (!flag7)
+							{
+								try
+								{
+									// EditFamily opens an editable family document. If it is null
+									// or invalid, the family is skipped without any mark.
+									Autodesk.Revit.DB.Document document = doc.EditFamily(family);
+									bool flag8 = document == null || !document.IsValidObject;
+									if (flag8)
+									{
+										continue;
+									}
+									using (document)
+									{
+										FamilyPurgeHelper.AppendLog(LocalizedStrings.GetString97() + document.Title, null);
+										FamilyPurgeHelper.PurgeFamilies(document, familyLoadOptions, null);
+										bool flag9 = document != null && document.IsValidObject;
+										if (flag9)
+										{
+											try
+											{
+												// Purged content reaches the project only through
+												// this reload. A reload failure is ignored, so the
+												// family is still marked cleaned.
+												document.LoadFamily(doc, familyLoadOptions);
+											}
+											catch (Exception)
+											{
+											}
+											// Closes without saving. The family file on disk is
+											// never written.
+											document.Close(false);
+										}
+									}
+								}
+								catch (Exception)
+								{
+									// Any other failure lists the family as failed, and it stays
+									// ticked.
+									failed.Add(fam);
+									continue;
+								}
+								fam.Cleaned = true;
+								fam.IsChecked = false;
+								AddCleanedItem(fam);
+							}
+						}
+					}
+				}
+				bool flag10 = FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount;
+				if (flag10)
+				{
+					RvFamilyPurge.App.Core.x934aeb1f3e065173(new ConfirmWindow(), false);
+				}
+				// Runs after the reloads so that FamCollection entries hold the ids currently
+				// found in the project.
+				RefreshFamilyIds(doc);
+				notificationWindow.x271e752e7dda3047();
+				result = true;
+			}
+			return result;
+		}
+
+		public static void RefreshFamilyIds(Autodesk.Revit.DB.Document doc)
+		{
+			bool flag = doc == null || !doc.IsValidObject;
+			if (!flag)
+			{
+				Dictionary<string, int> dictionary = new Dictionary<string, int>();
+				// Ids are matched by family name. If two families share a name, the last one
+				// collected wins.
+				foreach (Autodesk.Revit.DB.Family family in new FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.Family)))
+				{
+					string name = family.Name;
+					dictionary[name] = x48f48d1623759550.ElementIdConverter.x6d58bcd61c285530(family.Id);
+				}
+				foreach (FamInfo famInfo in RvFamilyPurge.App.Data.FamModel.FamCollection)
+				{
+					string name2 = famInfo.Name;
+					int idInt;
+					// Entries whose name is not found keep their old IdInt.
+					bool flag2 = dictionary.TryGetValue(name2, out idInt);
+					if (flag2)
+					{
+						famInfo.IdInt = idInt;
+					}
+				}
+			}
+		}
+
+		private static void AddCleanedItem(FamInfo fam)
+		{
+			// LegalName is the family name with characters not allowed in file names replaced.
+			RvFamilyPurge.App.Data.CleanedFamItems.Add(new CleanedFamItem
+			{
+				DocKey = fam.DocKey,
+				LegalName = FamilyPurgeHelper.ReplaceInvalidFileNameChars(fam.Name)
+			});
+		}
+	}
+}

@@ -1,0 +1,18 @@
+namespace RvFamilyPurge.Components
+{
+    public enum LicCheckResult
+    {
+        Valid,
+        FirstRun,
+        TrialExpired,
+        NotFound,
+        Expired,
+        WrongDomain,
+        WrongVersion,
+        NoFreeNetworkLicense,
+        NoFreeSingleLicense,
+        HardwareChanged,
+        NoInternet,
+        Unknown
+    }
+}
