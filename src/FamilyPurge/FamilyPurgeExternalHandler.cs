@@ -3,15 +3,16 @@ using Autodesk.Revit.UI;
 using RvFamilyPurge.CleanupExtensions;
 using System;
 using x2b6cd9a69e21460b;
-using static RvFamilyPurge.Resource.LangResource;
+using App.Strings;
 
 namespace FamilyPurge
 {
     public class FamilyPurgeExternalHandler : RequestHandlerBase<string>
     {
         /// <summary>
-        /// Routes the request string to a runner; "Overwrite" purges families, "New Folder" purges
-        /// materials, and any other value does nothing.
+        /// Routes the request string that the purge window raises to a job: its Families tab purges
+        /// the ticked families, its Folders tab the family files of the chosen folders, and any
+        /// other value does nothing.
         /// </summary>
         public override void Execute(UIApplication uiApp, string option)
         {
@@ -21,13 +22,13 @@ namespace FamilyPurge
                 Document doc = ui.Document;
                 Autodesk.Revit.ApplicationServices.Application app = doc.Application;
 
-                if (option == _("Overwrite"))
+                if (option == LocalizedStrings.GetString14())
                 {
-                    FamilyPurgeRunner.Processing(doc, app, uiApp);
+                    SelectedFamilyPurgeJob.ExecuteSelected(doc, app, uiApp);
                 }
-                else if (option == _("New Folder"))
+                else if (option == LocalizedStrings.GetString16())
                 {
-                    MaterialPurgeRunner.Processing(doc, app, uiApp);
+                    FilePurgeJob.Execute(doc, app, uiApp);
                 }
             }
             catch (Exception e)

@@ -4,7 +4,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using RvFamilyPurge;
 using RvFamilyPurge.CleanupExtensions;
-using RvFamilyPurge.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -148,7 +147,7 @@ namespace FamilyPurge
                         {
                             AppendLog(feid.ToString(), cEx3);
                         }
-                        if (App.Vm.MainModel.DismissWarnings)
+                        if (RvFamilyPurge.App.Data.MainModel.DismissWarnings)
                         {
                             fa.DeleteWarning(fmA);
                             AppendLog("  DismissWarning: ", cEx2);
@@ -167,7 +166,7 @@ namespace FamilyPurge
                         {
                             AppendLog(feid.ToString(), cEx3);
                         }
-                        if (App.Vm.MainModel.DismissErrors)
+                        if (RvFamilyPurge.App.Data.MainModel.DismissErrors)
                         {
                             if (fmA.HasResolutions())
                             {
@@ -376,9 +375,9 @@ namespace FamilyPurge
                 UnusedMaterialsPurge(doc);
 
 
-                if (App.Vm.MainModel.PurgeLineStyles) DocumentCleanupExtensions.PurgeUnusedLineStyles(doc);
-                if (App.Vm.MainModel.PurgeLinePatterns) DocumentCleanupExtensions.PurgeUnusedLinePatterns(doc);
-                if (App.Vm.MainModel.PurgeSubCategories) DocumentCleanupExtensions.PurgeUnusedSubCategories(doc);
+                if (RvFamilyPurge.App.Data.MainModel.PurgeLineStyles) DocumentCleanupExtensions.PurgeUnusedLineStyles(doc);
+                if (RvFamilyPurge.App.Data.MainModel.PurgeLinePatterns) DocumentCleanupExtensions.PurgeUnusedLinePatterns(doc);
+                if (RvFamilyPurge.App.Data.MainModel.PurgeSubCategories) DocumentCleanupExtensions.PurgeUnusedSubCategories(doc);
 
 
             }
@@ -412,7 +411,7 @@ namespace FamilyPurge
             PerformanceAdviserRuleId? UnsedFamilyPAId = null;
             foreach (PerformanceAdviserRuleId performanceAdviserRuleId in PerformanceAdviser.GetPerformanceAdviser().GetAllRuleIds())
             {
-                if (performanceAdviserRuleId.Guid.ToString() == s)
+                if (performanceAdviserRuleId.Guid == new Guid(s))
                 {
                     UnsedFamilyPAId = performanceAdviserRuleId;
                     break;
@@ -604,7 +603,7 @@ namespace FamilyPurge
         /// </summary>
         public static bool CloseDocument(this Document currentFamilyDocument)
         {
-            string activePathName = App.P.m?.ActiveUIDocument?.Document?.PathName;
+            string activePathName = RvFamilyPurge.App.Core.UiApplication?.ActiveUIDocument?.Document?.PathName;
             if (currentFamilyDocument.PathName != activePathName)
                 return currentFamilyDocument.Close(false);
             else
@@ -612,11 +611,11 @@ namespace FamilyPurge
                 string dummyDocumentPath = GetDummyDocumentPath();
                 if (!File.Exists(dummyDocumentPath))
                 {
-                    Document dummyDocument = App.P.l.NewProjectDocument(UnitSystem.Imperial);
+                    Document dummyDocument = RvFamilyPurge.App.Core.RevitApplication.NewProjectDocument(UnitSystem.Imperial);
                     dummyDocument.SaveAs(dummyDocumentPath, new SaveAsOptions { MaximumBackups = 1 });
                     dummyDocument.Close(false);
                 }
-                App.P.m.OpenAndActivateDocument(dummyDocumentPath);
+                RvFamilyPurge.App.Core.UiApplication.OpenAndActivateDocument(dummyDocumentPath);
 
                 return currentFamilyDocument.Close(false);
             }
@@ -626,7 +625,7 @@ namespace FamilyPurge
         private static string GetDummyDocumentPath()
         {
             string path = Path.GetTempPath();
-            string dummyDocumentPath = Path.Combine(path, $"{App.P.j}{_("_RvFmlPrg")}{dummyDocumentExtension}");
+            string dummyDocumentPath = Path.Combine(path, $"{RvFamilyPurge.App.Core.AppName}{_("_RvFmlPrg")}{dummyDocumentExtension}");
             return dummyDocumentPath;
         }
     }

@@ -63,8 +63,8 @@ namespace FamilyPurge
 					// These handlers are attached only for the length of the batch and detached
 					// again once PurgeFiles returns.
 					app.FailuresProcessing += FamilyPurgeHelper.OnFailuresProcessing;
-					RvFamilyPurge.App.Core.n.DialogBoxShowing += FamilyPurgeHelper.OnDialogBoxShowing;
-					x318f93524337b7dc.ProgressDialog notificationWindow = x693e9b746503e337.RevitUtilities.xfaae7cba24429f33();
+					RvFamilyPurge.App.Core.UiControlledApplication.DialogBoxShowing += FamilyPurgeHelper.OnDialogBoxShowing;
+					x318f93524337b7dc.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
 					notificationWindow.xe1ddd7a9308e78fb(RvFamilyPurge.App.Core, LocalizedStrings.GetString90(), list.Count, LocalizedStrings.GetString12(), null, null);
 					RvFamilyPurge.App.Core.T = PurgeTypes.WorkflowState.Processing;
 					// True means the batch finished or stopped at the handle limit. False means
@@ -84,11 +84,11 @@ namespace FamilyPurge
 					}
 					notificationWindow.x271e752e7dda3047();
 					app.FailuresProcessing -= FamilyPurgeHelper.OnFailuresProcessing;
-					RvFamilyPurge.App.Core.n.DialogBoxShowing -= FamilyPurgeHelper.OnDialogBoxShowing;
+					RvFamilyPurge.App.Core.UiControlledApplication.DialogBoxShowing -= FamilyPurgeHelper.OnDialogBoxShowing;
 					bool flag4 = list2.Any<FamInfo>();
 					if (flag4)
 					{
-						RvFamilyPurge.App.Core.x934aeb1f3e065173(new ResultWindow(list2), false);
+						RvFamilyPurge.App.Core.ShowWindow(new ResultWindow(list2), false);
 					}
 					// Closes every family document still open, including any that PurgeFiles left
 					// open because the document became invalid.
@@ -100,11 +100,11 @@ namespace FamilyPurge
 							FamilyPurgeHelper.CloseDocument(document);
 						}
 					}
-					RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.m);
+					RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.UiApplication);
 					bool flag5 = RvFamilyPurge.App.OpenWindow != null;
 					if (flag5)
 					{
-						RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.m);
+						RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.UiApplication);
 					}
 				}
 			}
@@ -112,7 +112,7 @@ namespace FamilyPurge
 
 		private static bool PurgeFiles(List<string> files, List<FamInfo> failed)
 		{
-			x318f93524337b7dc.ProgressDialog notificationWindow = x693e9b746503e337.RevitUtilities.xfaae7cba24429f33();
+			x318f93524337b7dc.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
 			// Compact is set so the saved file is rewritten and shrinks after purging.
 			SaveOptions saveOptions = new SaveOptions
 			{
@@ -251,7 +251,7 @@ namespace FamilyPurge
 			bool flag11 = FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount;
 			if (flag11)
 			{
-				RvFamilyPurge.App.Core.x934aeb1f3e065173(new ConfirmWindow(), false);
+				RvFamilyPurge.App.Core.ShowWindow(new ConfirmWindow(), false);
 			}
 			notificationWindow.x271e752e7dda3047();
 			return true;

@@ -37,8 +37,8 @@ namespace FamilyPurge
 				FamilyPurgeHelper.LogFilePath = System.IO.Path.Combine(folderPath, LocalizedStrings.GetString87() + text + LocalizedStrings.GetString100());
 				File.WriteAllText(FamilyPurgeHelper.LogFilePath, FamilyPurgeHelper.GetLogPrefix() + LocalizedStrings.GetString89());
 				app.FailuresProcessing += FamilyPurgeHelper.OnFailuresProcessing;
-				RvFamilyPurge.App.Core.n.DialogBoxShowing += FamilyPurgeHelper.OnDialogBoxShowing;
-				x318f93524337b7dc.ProgressDialog notificationWindow = x693e9b746503e337.RevitUtilities.xfaae7cba24429f33();
+				RvFamilyPurge.App.Core.UiControlledApplication.DialogBoxShowing += FamilyPurgeHelper.OnDialogBoxShowing;
+				x318f93524337b7dc.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
 				// The progress total is the number of ticked families.
 				notificationWindow.xe1ddd7a9308e78fb(RvFamilyPurge.App.Core, LocalizedStrings.GetString90(), RvFamilyPurge.App.Data.FamModel.AllChecked.Count, LocalizedStrings.GetString12(), null, null);
 				RvFamilyPurge.App.Core.T = PurgeTypes.WorkflowState.Processing;
@@ -57,11 +57,11 @@ namespace FamilyPurge
 				}
 				notificationWindow.x271e752e7dda3047();
 				app.FailuresProcessing -= FamilyPurgeHelper.OnFailuresProcessing;
-				RvFamilyPurge.App.Core.n.DialogBoxShowing -= FamilyPurgeHelper.OnDialogBoxShowing;
+				RvFamilyPurge.App.Core.UiControlledApplication.DialogBoxShowing -= FamilyPurgeHelper.OnDialogBoxShowing;
 				bool flag3 = list.Any<FamInfo>();
 				if (flag3)
 				{
-					RvFamilyPurge.App.Core.x934aeb1f3e065173(new ResultWindow(list), false);
+					RvFamilyPurge.App.Core.ShowWindow(new ResultWindow(list), false);
 				}
 				foreach (Autodesk.Revit.DB.Document document in app.Documents)
 				{
@@ -71,18 +71,18 @@ namespace FamilyPurge
 						FamilyPurgeHelper.CloseDocument(document);
 					}
 				}
-				RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.m);
+				RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.UiApplication);
 				bool flag4 = RvFamilyPurge.App.OpenWindow != null;
 				if (flag4)
 				{
-					RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.m);
+					RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.UiApplication);
 				}
 			}
 		}
 
 		private static bool PurgeSelectedFamilies(Autodesk.Revit.DB.Document doc, List<FamInfo> failed)
 		{
-			x318f93524337b7dc.ProgressDialog notificationWindow = x693e9b746503e337.RevitUtilities.xfaae7cba24429f33();
+			x318f93524337b7dc.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
 			ObservableCollection<FamInfo> allChecked = RvFamilyPurge.App.Data?.FamModel?.AllChecked;
 			bool flag = allChecked == null;
 			bool result;
@@ -198,7 +198,7 @@ namespace FamilyPurge
 				bool flag10 = FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount;
 				if (flag10)
 				{
-					RvFamilyPurge.App.Core.x934aeb1f3e065173(new ConfirmWindow(), false);
+					RvFamilyPurge.App.Core.ShowWindow(new ConfirmWindow(), false);
 				}
 				// Runs after the reloads so that FamCollection entries hold the ids currently
 				// found in the project.
@@ -220,7 +220,7 @@ namespace FamilyPurge
 				foreach (Autodesk.Revit.DB.Family family in new FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.Family)))
 				{
 					string name = family.Name;
-					dictionary[name] = x48f48d1623759550.ElementIdConverter.x6d58bcd61c285530(family.Id);
+					dictionary[name] = RevitConversions.ElementIdConverter.GetId(family.Id);
 				}
 				foreach (FamInfo famInfo in RvFamilyPurge.App.Data.FamModel.FamCollection)
 				{

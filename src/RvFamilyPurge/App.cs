@@ -8,6 +8,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using App.Strings;
+using RvFamilyPurge.Components;
 using RvFamilyPurge.DataModels;
 using RvFamilyPurge.CleanupExtensions;
 using FamilyPurge;
@@ -33,9 +34,28 @@ namespace RvFamilyPurge
         public static RevitUtilities Core;
 
         public static FamilyPurgeExternalHandler Navigator;
+        public static EventHandlerWithStringArg stringEventHandler;
+        public static EventHandlerWithWpfArg wpfEventHandler;
+
+        // Licence
+        public static string subscrId;
+        public static bool licBorrowed;
+        public static bool licConnectFailed;
+        public static string newHardwareId;
+        public static string intendedVersion => Utils.GetIntendedRevitVersion();
+        public static string productFamily => Core.AppName;
+        public static string fullAppName => Core.AppName + intendedVersion;
+        public static string licFilePath => Path.Combine(LicenceFolder, "license.txt");
+        public static string licBorrowedFilePath => Path.Combine(LicenceFolder, "borrowed.txt");
+
+        /// <summary>
+        /// The add-in's folder under the user's application data, made when first asked for.
+        /// </summary>
+        private static string LicenceFolder => Directory.CreateDirectory(Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Core.AppName)).FullName;
 
         // open view window
-        public static PurgeWindow OpenWindow = null;
+        public static PurgeWindow OpenWindow;
         /// <summary>
         /// This is true while MarkFamCheckAll sets many rows, so each row's Checked or Unchecked
         /// handler returns at once instead of re-entering.
@@ -45,7 +65,7 @@ namespace RvFamilyPurge
         /// This is reset to Cancel before each run is raised. When the window loads, it shows a
         /// message only for Wrong or Off.
         /// </summary>
-        public static PendingAction Pending = PendingAction.Cancel;
+        public static PendingAction Pending;
         
         // Executed on startup
         public Result OnStartup(UIControlledApplication a)
@@ -69,6 +89,8 @@ namespace RvFamilyPurge
                 // This is paired with DeleteEmbeddedAddin in OnShutdown.
                 Core.Addin.BuildEmbeddedAddinPath();
                 Navigator = new FamilyPurgeExternalHandler();
+                stringEventHandler = new EventHandlerWithStringArg();
+                wpfEventHandler = new EventHandlerWithWpfArg();
                 
                 // Set-up Ribbon display
                 RibbonPanel rp = Core.Addin.AddRibbonPanel(a);
@@ -117,6 +139,17 @@ namespace RvFamilyPurge
         }
 
         /// <summary>
+        /// A licence form calls this once the server accepted the key: the key is kept and the
+        /// session is licensed, so that EntryCommand goes on to open the window.
+        /// </summary>
+        public static void GrantAccess(string key)
+        {
+            subscrId = key;
+            Utils.LogSubscrId(key);
+            Core.LicenseState = RvUtils.Components.LicCheckResult.On;
+        }
+
+        /// <summary>
         /// This collects the editable families of the active document that have a category and
         /// opens the window. It does nothing when no document is open.
         /// </summary>
@@ -155,7 +188,7 @@ namespace RvFamilyPurge
                     Cleaned   = cleanedSnapshot != null &&
                                 cleanedSnapshot.Any(a => a.DocKey == docKey &&
                                                          a.LegalName != null &&
-                                                         a.LegalName.Contains(NameNormalizer.Legalize(f.Name))),
+                                                         a.LegalName.Contains(FamilyPurgeHelper.ReplaceInvalidFileNameChars(f.Name))),
                     CatName   = f.FamilyCategory.Name,
                     IsChecked = prevCheckedNames != null && prevCheckedNames.Contains(f.Name),
                     IdInt     = ElementIdConverter.GetId(f.Id),

@@ -28,11 +28,11 @@ namespace RvFamilyPurge
                 if (failSeverity == FailureSeverity.Warning)
                 {
                     // A warning is left in place when dismissal is off.
-                    if (App.DismissWarnings) failuresAccessor.DeleteWarning(fma);
+                    if (App.Data.MainModel.DismissWarnings) failuresAccessor.DeleteWarning(fma);
                 }
                 else if (failSeverity == FailureSeverity.Error)
                 {
-                    if (App.DismissErrors) failuresAccessor.ResolveFailure(fma);
+                    if (App.Data.MainModel.DismissErrors) failuresAccessor.ResolveFailure(fma);
                 }
             }
 

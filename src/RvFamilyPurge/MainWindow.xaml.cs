@@ -27,7 +27,7 @@ namespace RvFamilyPurge
             this._mExternalMethodWpfArg = eExternalMethodWpfArg;
             // Only the grid is bound to the shared view model, so the purge list outlives this
             // window.
-            famGrid.DataContext = App.famViewModel;
+            famGrid.DataContext = App.Data.FamModel;
         }
 
         private void aboutImage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -44,7 +44,7 @@ namespace RvFamilyPurge
 
         private void purgeButton_Click(object sender, RoutedEventArgs e)
         {
-            int checkedCount = App.famViewModel.AllChecked.Count;
+            int checkedCount = App.Data.FamModel.AllChecked.Count;
             if (checkedCount == 0)
             {
                 string msg = "Please select at least one family.";
@@ -62,8 +62,8 @@ namespace RvFamilyPurge
                 }
                 // The failure processor reads these flags during the purge, so they must be set
                 // before the event is raised.
-                App.DismissWarnings = warningCheckbox.IsChecked == true;
-                App.DismissErrors = errorCheckbox.IsChecked == true;
+                App.Data.MainModel.DismissWarnings = warningCheckbox.IsChecked == true;
+                App.Data.MainModel.DismissErrors = errorCheckbox.IsChecked == true;
                 action = "Purge";
                 // Raising the external event only queues the purge, and the work runs after this
                 // window closes.
@@ -80,8 +80,8 @@ namespace RvFamilyPurge
         {
             // While a bulk update is in progress, each row's own Checked event is ignored so that
             // it does not start another bulk update.
-            if (App.UpdatingCheckBoxes) return;
-            SafeCheckBoxes(App.famViewModel.AllSelected, true);
+            if (App.SelectionSyncing) return;
+            SafeCheckBoxes(App.Data.FamModel.AllSelected, true);
         }
 
         /// <summary>
@@ -89,22 +89,22 @@ namespace RvFamilyPurge
         /// </summary>
         private void CheckBox_Unchecked(object sender, RoutedEventArgs e)
         {
-            if (App.UpdatingCheckBoxes) return;
-            SafeCheckBoxes(App.famViewModel.AllSelected, false);
+            if (App.SelectionSyncing) return;
+            SafeCheckBoxes(App.Data.FamModel.AllSelected, false);
         }
 
 
 
         private void selectNoneButton_Click(object sender, RoutedEventArgs e)
         {
-            if (App.UpdatingCheckBoxes) return;
-            SafeCheckBoxes(App.famViewModel.FamCollection, false);
+            if (App.SelectionSyncing) return;
+            SafeCheckBoxes(App.Data.FamModel.FamCollection, false);
         }
 
         private void selectAllButton_Click(object sender, RoutedEventArgs e)
         {
-            if (App.UpdatingCheckBoxes) return;
-            SafeCheckBoxes(App.famViewModel.FamCollection, true);
+            if (App.SelectionSyncing) return;
+            SafeCheckBoxes(App.Data.FamModel.FamCollection, true);
         }
 
         /// <summary>
@@ -114,12 +114,12 @@ namespace RvFamilyPurge
         private void SafeCheckBoxes(ObservableCollection<DataModels.FamInfo> items, bool toCheck)
         {
             // Avoid infinite loop of Checkbox event <-> models 
-            if (items.Count > 1) App.UpdatingCheckBoxes = true;
+            if (items.Count > 1) App.SelectionSyncing = true;
             // With a single item the guard flag stays off, so the row's own event may run once
             // more on that same one-item selection without looping.
             foreach (DataModels.FamInfo dc in items) dc.IsChecked = toCheck;
             // The flag is always cleared afterwards, so later clicks respond again.
-            App.UpdatingCheckBoxes = false;
+            App.SelectionSyncing = false;
         }
     }
 }

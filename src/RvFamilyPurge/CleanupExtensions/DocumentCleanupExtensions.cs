@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
-using x48f48d1623759550;
+using RevitConversions;
 using FamilyPurge;
 using x6a756b2e626921dc;
 using System.Reflection;
@@ -195,7 +195,7 @@ namespace RvFamilyPurge.CleanupExtensions
         public static void ReportError(this Exception e)
         {
             string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            RvFamilyPurge.App.Ej.A.x816de0973370c723(e, version, true);
+            RvFamilyPurge.App.Core.A.x816de0973370c723(e, version, true);
         }
     }
 }

@@ -22,12 +22,12 @@ namespace RvFamilyPurge.Components
 
             if (subscrId == Utils.defaultStr || subscrId == null)
             {
-                string domainName = Utils.GetDomainName();
+                string computerDomain = Utils.GetDomainName();
                 string hardwareIdStr = String.Join(" ", HardwareId.GetHardwareIds());
 
                 string firstRunUrl = Uri.EscapeUriString("https://licensing.example/ipn/lic_firstRun_check.php?"
                 + "product_family=" + App.productFamily
-                + "&domain_name=" + Utils.Base64Encode(domainName)
+                + "&domain_name=" + Utils.Base64Encode(computerDomain)
                 + "&hardware_id=" + Utils.Base64Encode(hardwareIdStr)
                 );
 

@@ -1,3 +1,4 @@
+using FamilyPurge;
 using RvFamilyPurge.ViewModels;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +24,7 @@ namespace RvFamilyPurge.DataModels
         public string SortProperty2 { get; set; } = nameof(FamInfo.Name);
         public AppData(List<FamInfo> data)
         {
-            AppName = App.Ej.f;
+            AppName = App.Core.AppName;
             FamData = data;
             FamModel = new FamViewModel(data, SortProperty1, SortProperty2);
             MainModel = new MainViewModel();
@@ -34,11 +35,11 @@ namespace RvFamilyPurge.DataModels
 
         public void RefreshFromImport()
         {
-            string docKey = App.Ej.L.PathName;
+            string docKey = App.Core.ActiveDocument.PathName;
             // A family counts as cleaned when an entry for the current document path has a
             // LegalName containing the family name after invalid file-name characters are
             // replaced; being a substring match, a short name can match a longer one.
-            FamData.ForEach(f => f.Cleaned = CleanedFamItems.Where(x => x.DocKey == docKey && x.LegalName.Contains(NameNormalizer.ReplaceInvalidFileNameChars(f.Name))).Any());
+            FamData.ForEach(f => f.Cleaned = CleanedFamItems.Where(x => x.DocKey == docKey && x.LegalName.Contains(FamilyPurgeHelper.ReplaceInvalidFileNameChars(f.Name))).Any());
             FamModel = new FamViewModel(FamData, SortProperty1, SortProperty2);
         }
         public void Update(List<FamInfo> data)
@@ -82,7 +83,7 @@ namespace RvFamilyPurge.DataModels
             if (node == null) return null;
             XmlNode child = node.FirstChild;
             if (child == null) return null;
-            if (child.InnerText != App.EJ.AppName) return null;
+            if (child.InnerText != App.Core.AppName) return null;
             using (StreamReader streamReader = new StreamReader(filename))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(AppData));

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Windows.Input;
 using System.Xml.Serialization;
-using x693e9b746503e337;
+using RevitCore;
 using x2b6cd9a69e21460b;
 using xb3040c4bbe38a72e;
 namespace RvFamilyPurge.ViewModels
@@ -123,7 +123,7 @@ namespace RvFamilyPurge.ViewModels
         public ICommand DeleteCommand { get; set; }
 
         [XmlIgnore]
-        public RevitUtilities RvbUtils { get; set; } = App.Ej;
+        public RevitUtilities RvbUtils { get; set; } = App.Core;
 
         // Constructors
 

@@ -10,7 +10,7 @@ namespace RvFamilyPurge.Windows
         public ResultForm(ObservableCollection<FamInfo> corruptFams)
         {
             InitializeComponent();
-            DataContext = new ResultViewModel(corruptFams);
+            DataContext = new ResultViewModel(new System.Collections.Generic.List<FamInfo>(corruptFams));
         }
 
         private void okButton_Click(object sender, RoutedEventArgs e)

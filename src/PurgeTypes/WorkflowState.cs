@@ -1,0 +1,8 @@
+namespace PurgeTypes
+{
+    public enum WorkflowState
+    {
+        Processing,
+        Cancelled
+    }
+}

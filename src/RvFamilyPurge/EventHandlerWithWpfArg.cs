@@ -1,0 +1,18 @@
+using Autodesk.Revit.UI;
+using FamilyPurge;
+using x2b6cd9a69e21460b;
+
+namespace RvFamilyPurge
+{
+    /// <summary>
+    /// MainWindow raises itself with its action; "Purge" runs the job of the ticked families.
+    /// </summary>
+    public class EventHandlerWithWpfArg : RequestHandlerBase<MainWindow>
+    {
+        public override void Execute(UIApplication uiApp, MainWindow window)
+        {
+            if (window.action != "Purge") return;
+            SelectedFamilyPurgeJob.ExecuteSelected(uiApp.ActiveUIDocument.Document, uiApp.Application, uiApp);
+        }
+    }
+}
