@@ -548,16 +548,17 @@ namespace FamilyPurge
         }
 
         /// <summary>
-        /// Splits the file name on the character "M" and returns true when the last non-blank piece
-        /// holds a digit; for "DoorM12", the pieces are "Door" and "12", so the result is true.
+        /// Splits the file name on "." and returns true when the last non-blank piece holds a
+        /// digit, as in Revit's backups; for "Door.0001", the pieces are "Door" and "0001", so the
+        /// result is true.
         /// </summary>
         static public bool HasVersionSuffix(this string fullName)
         {
             string FFilename = Path.GetFileNameWithoutExtension(fullName);
-            if (FFilename.Contains(_("M")))
+            if (FFilename.Contains(_(".")))
             {
                 List<string> names = FFilename
-                    .Split(_("M").ToCharArray())
+                    .Split(_(".").ToCharArray())
                     .ToList();
 
                 List<string> namesCleaned = names

@@ -202,7 +202,8 @@ namespace RvFamilyPurge
 
             // The window's Closed handler shows its message only when Executed is true.
             Data.Executed = false;
-            Core.ShowWindow(new PurgeWindow(), false);
+            OpenWindow = new PurgeWindow();
+            Core.ShowWindow(OpenWindow, false);
         }
     }
 }

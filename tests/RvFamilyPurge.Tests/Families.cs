@@ -51,4 +51,27 @@ namespace RvFamilyPurge.Tests
             return host.Add(new Family { Name = nested.OwnerFamily.Name, FamilyCategory = nested.OwnerFamily.FamilyCategory, FamilyDocument = nested, IsEditable = editable });
         }
     }
+
+    /// <summary>
+    /// Line work in a family: a curve draws with a style of one subcategory, whose line pattern
+    /// is set, beside a style, a subcategory and a pattern that nothing uses.
+    /// </summary>
+    internal class LineWork
+    {
+        public LineWork(Document doc)
+        {
+            Category category = doc.OwnerFamily.FamilyCategory;
+            Category usedSub = doc.Add(new Category { Name = "Used", Parent = category });
+            GraphicsStyle usedStyle = doc.Add(new GraphicsStyle { Name = "Used", GraphicsStyleCategory = usedSub });
+            LinePatternElement usedPattern = doc.Add(new LinePatternElement());
+            usedSub.SetLinePatternId(usedPattern.Id, GraphicsStyleType.Projection);
+            doc.Add(new ModelCurve { LineStyle = usedStyle });
+            Category unusedSub = doc.Add(new Category { Name = "Unused", Parent = category });
+            Used = new Element[] { usedSub, usedStyle, usedPattern };
+            Unused = new Element[] { unusedSub, doc.Add(new GraphicsStyle { Name = "Unused", GraphicsStyleCategory = unusedSub }), doc.Add(new LinePatternElement()) };
+        }
+
+        public Element[] Used { get; }
+        public Element[] Unused { get; }
+    }
 }

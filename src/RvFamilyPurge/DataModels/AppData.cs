@@ -11,7 +11,7 @@ using x2b6cd9a69e21460b;
 namespace RvFamilyPurge.DataModels
 {
     // Save user settings
-    [Obfuscation(Exclude = true)]
+    [Obfuscation(Exclude = true), XmlRoot("Settings")]
     public class AppData
     {
         public string AppName { get; set; }
