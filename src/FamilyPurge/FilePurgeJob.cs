@@ -251,7 +251,7 @@ namespace FamilyPurge
 			bool flag11 = FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount;
 			if (flag11)
 			{
-				RvFamilyPurge.App.Core.ShowWindow(new ConfirmWindow(), false);
+				RvFamilyPurge.App.Core.ShowWindow(new ConfirmWindow(), true);
 			}
 			notificationWindow.x271e752e7dda3047();
 			return true;

@@ -198,7 +198,7 @@ namespace FamilyPurge
 				bool flag10 = FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount;
 				if (flag10)
 				{
-					RvFamilyPurge.App.Core.ShowWindow(new ConfirmWindow(), false);
+					RvFamilyPurge.App.Core.ShowWindow(new ConfirmWindow(), true);
 				}
 				// Runs after the reloads so that FamCollection entries hold the ids currently
 				// found in the project.
