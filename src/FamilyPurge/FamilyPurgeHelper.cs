@@ -478,7 +478,7 @@ namespace FamilyPurge
 
         /// <summary>
         /// Rebuilds the four used-id lists from the materials of every non-type element, counting
-        /// both paint and non-paint materials.
+        /// both paint and non-paint materials, of every family type and of every object style.
         /// </summary>
         static private void GetUnusedMaterials(Document doc)
         {
@@ -509,6 +509,32 @@ namespace FamilyPurge
                             }
                         }
                     }
+                }
+            }
+
+            // The material values of every family type, and the materials of the object styles,
+            // are in use too, with their assets.
+            List<ElementId> otherMaterialIds = new();
+            foreach (FamilyType familyType in doc.FamilyManager.Types)
+            {
+                foreach (FamilyParameter fp in doc.FamilyManager.Parameters)
+                {
+                    if (fp.Definition.GetDataType() == SpecTypeId.Reference.Material) otherMaterialIds.Add(familyType.AsElementId(fp));
+                }
+            }
+            foreach (Category category in doc.Settings.Categories)
+            {
+                otherMaterialIds.Add(category.Material?.Id);
+                foreach (Category subCategory in category.SubCategories) otherMaterialIds.Add(subCategory.Material?.Id);
+            }
+            foreach (ElementId materialId in otherMaterialIds.Where(id => id != null))
+            {
+                if (doc.GetElement(materialId) is Autodesk.Revit.DB.Material material)
+                {
+                    usedMaterialIds.Add((int)materialId.Value);
+                    if (material.AppearanceAssetId != null) usedAppearanceIds.Add((int)material.AppearanceAssetId.Value);
+                    if (material.StructuralAssetId != null) usedStructuralIds.Add((int)material.StructuralAssetId.Value);
+                    if (material.ThermalAssetId != null) usedThermalIds.Add((int)material.ThermalAssetId.Value);
                 }
             }
 

@@ -61,7 +61,7 @@ namespace FamilyPurge
 					// it.
 					File.WriteAllText(FamilyPurgeHelper.LogFilePath, FamilyPurgeHelper.GetLogPrefix() + LocalizedStrings.GetString89());
 					// These handlers are attached only for the length of the batch and detached
-					// again once PurgeFiles returns.
+					// again once PurgeFiles returns or throws.
 					app.FailuresProcessing += FamilyPurgeHelper.OnFailuresProcessing;
 					RvFamilyPurge.App.Core.UiControlledApplication.DialogBoxShowing += FamilyPurgeHelper.OnDialogBoxShowing;
 					x318f93524337b7dc.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
@@ -69,7 +69,16 @@ namespace FamilyPurge
 					RvFamilyPurge.App.Core.T = PurgeTypes.WorkflowState.Processing;
 					// True means the batch finished or stopped at the handle limit. False means
 					// the user cancelled.
-					bool flag3 = PurgeFiles(list, list2);
+					bool flag3;
+					try
+					{
+						flag3 = PurgeFiles(list, list2);
+					}
+					finally
+					{
+						app.FailuresProcessing -= FamilyPurgeHelper.OnFailuresProcessing;
+						RvFamilyPurge.App.Core.UiControlledApplication.DialogBoxShowing -= FamilyPurgeHelper.OnDialogBoxShowing;
+					}
 					if (flag3)
 					{
 						RvFamilyPurge.App.Data.Executed = true;
@@ -83,8 +92,6 @@ namespace FamilyPurge
 						FamilyPurgeHelper.AppendLog(LocalizedStrings.GetString92(), null);
 					}
 					notificationWindow.x271e752e7dda3047();
-					app.FailuresProcessing -= FamilyPurgeHelper.OnFailuresProcessing;
-					RvFamilyPurge.App.Core.UiControlledApplication.DialogBoxShowing -= FamilyPurgeHelper.OnDialogBoxShowing;
 					bool flag4 = list2.Any<FamInfo>();
 					if (flag4)
 					{
@@ -121,13 +128,13 @@ namespace FamilyPurge
 			IFamilyLoadOptions familyLoadOptions = new PurgeTypes.FamilyLoadOptions();
 			foreach (string text in files)
 			{
-				// Past the handle limit the remaining files are skipped. The result is still true,
-				// so the run is recorded as completed rather than cancelled.
+				// Past the handle limit the remaining files are skipped, and the confirm window
+				// below says so. The result is still true, so the run is recorded as completed
+				// rather than cancelled.
 				bool flag = FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount;
 				if (flag)
 				{
-					notificationWindow.x271e752e7dda3047();
-					return true;
+					break;
 				}
 				bool flag2 = notificationWindow.xa87e6872751523b6();
 				if (flag2)

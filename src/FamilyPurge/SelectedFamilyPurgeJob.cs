@@ -96,11 +96,12 @@ namespace FamilyPurge
 				IFamilyLoadOptions familyLoadOptions = new PurgeTypes.FamilyLoadOptions();
 				for (int i = 0; i < allChecked.Count; i++)
 				{
+					// Past the handle limit the remaining families are skipped; the confirm window
+					// below says so, and the ids are still refreshed.
 					bool flag2 = FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount;
 					if (flag2)
 					{
-						notificationWindow.x271e752e7dda3047();
-						return true;
+						break;
 					}
 					bool flag3 = notificationWindow.xa87e6872751523b6();
 					if (flag3)
@@ -168,12 +169,14 @@ namespace FamilyPurge
 											try
 											{
 												// Purged content reaches the project only through
-												// this reload. A reload failure is ignored, so the
-												// family is still marked cleaned.
+												// this reload. A reload failure closes the family
+												// document and lists the family as failed below.
 												document.LoadFamily(doc, familyLoadOptions);
 											}
 											catch (Exception)
 											{
+												document.Close(false);
+												throw;
 											}
 											// Closes without saving. The family file on disk is
 											// never written.

@@ -167,7 +167,7 @@ namespace PurgeViews
             {
                 string r_message = LocalizedStrings.GetString21();
                 MessageBox.Show(r_message, LocalizedStrings.GetString12(), MessageBoxButton.OK, MessageBoxImage.Information);
-                RvFamilyPurge.App.Data.Executed = true;
+                RvFamilyPurge.App.Data.Executed = false;
             }
 
             // Clearing this lets ScanFamilies open a window again.

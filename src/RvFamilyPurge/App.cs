@@ -175,9 +175,8 @@ namespace RvFamilyPurge
             // Ticks are restored by family name, so a renamed family comes back unticked.
             var prevCheckedNames = Data?.FamModel.AllChecked.Select(f => f.Name).ToList();
 
-            // A family counts as Cleaned when a recorded item for the same document path has a
-            // LegalName that contains the family's legalized name. This is a substring test, not
-            // equality.
+            // A family counts as Cleaned when a recorded item for the same document path has the
+            // family's legalized name as its LegalName.
             var allFamilies = new FilteredElementCollector(Core.ActiveDocument)
                 .OfClass(typeof(Family))
                 .Select(e => (Family)e)
@@ -188,7 +187,7 @@ namespace RvFamilyPurge
                     Cleaned   = cleanedSnapshot != null &&
                                 cleanedSnapshot.Any(a => a.DocKey == docKey &&
                                                          a.LegalName != null &&
-                                                         a.LegalName.Contains(FamilyPurgeHelper.ReplaceInvalidFileNameChars(f.Name))),
+                                                         a.LegalName == FamilyPurgeHelper.ReplaceInvalidFileNameChars(f.Name)),
                     CatName   = f.FamilyCategory.Name,
                     IsChecked = prevCheckedNames != null && prevCheckedNames.Contains(f.Name),
                     IdInt     = ElementIdConverter.GetId(f.Id),

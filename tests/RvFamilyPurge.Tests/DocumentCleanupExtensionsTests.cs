@@ -54,15 +54,17 @@ namespace RvFamilyPurge.Tests
         }
 
         [Fact]
-        public void SubcategoriesThatNoCurveUsesGoExceptBuiltInOnes()
+        public void SubcategoriesThatNoCurveOrFormUsesGoExceptBuiltInOnes()
         {
             Document doc = Families.New(new Application(), "Chair");
             LineWork lines = new LineWork(doc);
             Category builtIn = doc.Add(new Category { Name = "Lines", Id = new ElementId(BuiltInCategory.OST_Lines), Parent = doc.OwnerFamily.FamilyCategory });
+            Category solid = doc.Add(new Category { Name = "Solid", Parent = doc.OwnerFamily.FamilyCategory });
+            doc.Add(new GenericForm { Subcategory = solid });
 
             doc.PurgeUnusedSubCategories();
 
-            Assert.True(lines.Used[0].IsValidObject && builtIn.IsValidObject);
+            Assert.True(lines.Used[0].IsValidObject && builtIn.IsValidObject && solid.IsValidObject);
             Assert.False(lines.Unused[0].IsValidObject);
         }
     }

@@ -31,6 +31,23 @@ namespace RvFamilyPurge.Tests
         }
 
         [Fact]
+        public void MaterialsOfOtherFamilyTypesAndOfSubcategoriesStayWithTheirAssets()
+        {
+            Document doc = Families.New(new Application(), "Chair");
+            AppearanceAssetElement typeAsset = doc.Add(new AppearanceAssetElement());
+            Material typeMaterial = doc.Add(new Material { AppearanceAssetId = typeAsset.Id });
+            Material styleMaterial = doc.Add(new Material());
+            FamilyParameter finish = new FamilyParameter(StorageType.ElementId, SpecTypeId.Reference.Material);
+            doc.FamilyManager.Parameters.Add(finish);
+            doc.FamilyManager.Types.Add(new FamilyType { ElementIds = { [finish] = typeMaterial.Id } });
+            doc.Add(new Category { Name = "Seat", Parent = doc.OwnerFamily.FamilyCategory, Material = styleMaterial });
+
+            FamilyPurgeHelper.PurgeFamilies(doc, new FamilyLoadOptions());
+
+            Assert.True(typeMaterial.IsValidObject && typeAsset.IsValidObject && styleMaterial.IsValidObject);
+        }
+
+        [Fact]
         public void NestedFamilyIsPurgedAndLoadedBack()
         {
             Application app = new Application();

@@ -169,6 +169,11 @@ namespace RvFamilyPurge.CleanupExtensions
                 // any curve draws with it.
                 styleIdsInUse.Add(s.GraphicsStyleCategory.Id);
             }
+            // A subcategory assigned to solid geometry, such as an extrusion, is in use too.
+            foreach (GenericForm form in new FilteredElementCollector(familyDoc).OfClass(typeof(GenericForm)))
+            {
+                if (form.Subcategory != null) styleIdsInUse.Add(form.Subcategory.Id);
+            }
             List<Category> subCats = new List<Category>();
             foreach (Category cat in familyDoc.OwnerFamily.FamilyCategory.SubCategories)
             {

@@ -243,7 +243,7 @@ namespace RvFamilyPurge.Components
             StringBuilder strBuilder = new StringBuilder(); 
             for (int i = 0; i < str.Length; i++)
             {
-                if ((str[i] >= '0' && str[i] <= '9') || (str[i] >= 'A' && str[i] <= 'z'))
+                if ((str[i] >= '0' && str[i] <= '9') || (str[i] >= 'A' && str[i] <= 'Z') || (str[i] >= 'a' && str[i] <= 'z'))
                 {
                     strBuilder.Append(str[i]);
                 }
@@ -305,7 +305,8 @@ namespace RvFamilyPurge.Components
             for (int i = 1; i < text.Length; i++)
             {
                 if (char.IsUpper(text[i]))
-                    if ((text[i - 1] != ' ' && !char.IsUpper(text[i - 1])))
+                    if ((text[i - 1] != ' ' && !char.IsUpper(text[i - 1])) ||
+                        (preserveAcronyms && char.IsUpper(text[i - 1]) && i < text.Length - 1 && !char.IsUpper(text[i + 1])))
                         newText.Append(' ');
                 newText.Append(text[i]);
             }

@@ -36,10 +36,9 @@ namespace RvFamilyPurge.DataModels
         public void RefreshFromImport()
         {
             string docKey = App.Core.ActiveDocument.PathName;
-            // A family counts as cleaned when an entry for the current document path has a
-            // LegalName containing the family name after invalid file-name characters are
-            // replaced; being a substring match, a short name can match a longer one.
-            FamData.ForEach(f => f.Cleaned = CleanedFamItems.Where(x => x.DocKey == docKey && x.LegalName.Contains(FamilyPurgeHelper.ReplaceInvalidFileNameChars(f.Name))).Any());
+            // A family counts as cleaned when an entry for the current document path has as its
+            // LegalName the family name after invalid file-name characters are replaced.
+            FamData.ForEach(f => f.Cleaned = CleanedFamItems.Where(x => x.DocKey == docKey && x.LegalName == FamilyPurgeHelper.ReplaceInvalidFileNameChars(f.Name)).Any());
             FamModel = new FamViewModel(FamData, SortProperty1, SortProperty2);
         }
         public void Update(List<FamInfo> data)
