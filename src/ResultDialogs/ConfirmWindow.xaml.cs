@@ -4,7 +4,7 @@ using System.Windows;
 namespace ResultDialogs
 {
     /// <summary>
-    /// Interaction logic for SupportView.xaml
+    /// Interaction logic for ConfirmWindow.xaml
     /// </summary>
     public partial class ConfirmWindow : Window
     {
