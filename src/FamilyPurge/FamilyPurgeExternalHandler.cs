@@ -2,7 +2,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using RvFamilyPurge.CleanupExtensions;
 using System;
-using x2b6cd9a69e21460b;
+using RevitCore;
 using App.Strings;
 
 namespace FamilyPurge

@@ -64,7 +64,7 @@ namespace FamilyPurge
 					// again once PurgeFiles returns or throws.
 					app.FailuresProcessing += FamilyPurgeHelper.OnFailuresProcessing;
 					RvFamilyPurge.App.Core.UiControlledApplication.DialogBoxShowing += FamilyPurgeHelper.OnDialogBoxShowing;
-					x318f93524337b7dc.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
+					PurgeViews.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
 					notificationWindow.xe1ddd7a9308e78fb(RvFamilyPurge.App.Core, LocalizedStrings.GetString90(), list.Count, LocalizedStrings.GetString12(), null, null);
 					RvFamilyPurge.App.Core.T = PurgeTypes.WorkflowState.Processing;
 					// True means the batch finished or stopped at the handle limit. False means
@@ -119,7 +119,7 @@ namespace FamilyPurge
 
 		private static bool PurgeFiles(List<string> files, List<FamInfo> failed)
 		{
-			x318f93524337b7dc.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
+			PurgeViews.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
 			// Compact is set so the saved file is rewritten and shrinks after purging.
 			SaveOptions saveOptions = new SaveOptions
 			{
@@ -210,7 +210,7 @@ namespace FamilyPurge
 							FamilyPurgeHelper.AppendLog(LocalizedStrings.GetString97() + fileNameWithoutExtension, null);
 							// The progress update also returns the cancel state, so cancellation
 							// is checked once per file.
-							bool flag7 = notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString98() + fileNameWithoutExtension) == x672665911842c64b.ProgressStatus.Cancelled;
+							bool flag7 = notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString98() + fileNameWithoutExtension) == PurgeTypes.ProgressStatus.Cancelled;
 							if (flag7)
 							{
 								notificationWindow.x271e752e7dda3047();

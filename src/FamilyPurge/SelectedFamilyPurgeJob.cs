@@ -38,7 +38,7 @@ namespace FamilyPurge
 				File.WriteAllText(FamilyPurgeHelper.LogFilePath, FamilyPurgeHelper.GetLogPrefix() + LocalizedStrings.GetString89());
 				app.FailuresProcessing += FamilyPurgeHelper.OnFailuresProcessing;
 				RvFamilyPurge.App.Core.UiControlledApplication.DialogBoxShowing += FamilyPurgeHelper.OnDialogBoxShowing;
-				x318f93524337b7dc.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
+				PurgeViews.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
 				// The progress total is the number of ticked families.
 				notificationWindow.xe1ddd7a9308e78fb(RvFamilyPurge.App.Core, LocalizedStrings.GetString90(), RvFamilyPurge.App.Data.FamModel.AllChecked.Count, LocalizedStrings.GetString12(), null, null);
 				RvFamilyPurge.App.Core.T = PurgeTypes.WorkflowState.Processing;
@@ -82,7 +82,7 @@ namespace FamilyPurge
 
 		private static bool PurgeSelectedFamilies(Autodesk.Revit.DB.Document doc, List<FamInfo> failed)
 		{
-			x318f93524337b7dc.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
+			PurgeViews.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
 			ObservableCollection<FamInfo> allChecked = RvFamilyPurge.App.Data?.FamModel?.AllChecked;
 			bool flag = allChecked == null;
 			bool result;
@@ -113,7 +113,7 @@ namespace FamilyPurge
 					bool flag4 = fam == null;
 					if (!flag4)
 					{
-						bool flag5 = notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString98() + fam.Name) == x672665911842c64b.ProgressStatus.Cancelled;
+						bool flag5 = notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString98() + fam.Name) == PurgeTypes.ProgressStatus.Cancelled;
 						if (flag5)
 						{
 							notificationWindow.x271e752e7dda3047();

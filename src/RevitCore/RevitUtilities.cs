@@ -9,7 +9,7 @@ using PurgeTypes;
 using RvFamilyPurge;
 using RvFamilyPurge.Components;
 using RvFamilyPurge.Windows;
-using x318f93524337b7dc;
+using PurgeViews;
 using LicenseState = RvUtils.Components.LicCheckResult;
 
 namespace RevitCore

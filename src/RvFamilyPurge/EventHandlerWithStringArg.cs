@@ -1,5 +1,5 @@
 using Autodesk.Revit.UI;
-using x2b6cd9a69e21460b;
+using RevitCore;
 
 namespace RvFamilyPurge
 {

@@ -1,6 +1,6 @@
 using Autodesk.Revit.UI;
 using FamilyPurge;
-using x2b6cd9a69e21460b;
+using RevitCore;
 
 namespace RvFamilyPurge
 {

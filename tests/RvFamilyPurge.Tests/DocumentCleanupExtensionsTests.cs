@@ -1,3 +1,4 @@
+using App.Strings;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using RvFamilyPurge.CleanupExtensions;
@@ -30,7 +31,7 @@ namespace RvFamilyPurge.Tests
         {
             Document doc = Families.New(new Application(), "Chair");
             LineWork lines = new LineWork(doc);
-            GraphicsStyle temporary = doc.Add(new GraphicsStyle { Name = x6a756b2e626921dc.AppIdData.TempName + "1" });
+            GraphicsStyle temporary = doc.Add(new GraphicsStyle { Name = AppIdData.TempName + "1" });
 
             doc.PurgeUnusedLineStyles();
 

@@ -4,7 +4,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using RevitConversions;
 using FamilyPurge;
-using x6a756b2e626921dc;
+using App.Strings;
 using System.Reflection;
 using RvFamilyPurge;
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Xml;
 using System.Xml.Serialization;
-using x2b6cd9a69e21460b;
 
 namespace RvFamilyPurge.DataModels
 {

@@ -1,5 +1,4 @@
 using System.Reflection;
-using x413990df07749ba2;
 
 namespace RvFamilyPurge.DataModels
 {

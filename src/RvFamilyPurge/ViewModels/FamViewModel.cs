@@ -1,4 +1,3 @@
-using xb3040c4bbe38a72e;
 using RvFamilyPurge.DataModels;
 
 using System.Collections.Generic;

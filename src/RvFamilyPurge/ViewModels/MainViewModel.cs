@@ -4,8 +4,6 @@ using System.Reflection;
 using System.Windows.Input;
 using System.Xml.Serialization;
 using RevitCore;
-using x2b6cd9a69e21460b;
-using xb3040c4bbe38a72e;
 namespace RvFamilyPurge.ViewModels
 {
     // ViewModel for main settings

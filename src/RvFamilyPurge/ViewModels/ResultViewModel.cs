@@ -4,7 +4,6 @@ using System.ComponentModel;
 
 using System.Reflection;
 using System.Windows.Data;
-using xb3040c4bbe38a72e;
 
 
 namespace RvFamilyPurge.ViewModels

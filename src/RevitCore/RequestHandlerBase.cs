@@ -1,6 +1,6 @@
 using Autodesk.Revit.UI;
 
-namespace x2b6cd9a69e21460b
+namespace RevitCore
 {
     /// <summary>
     /// Runs a request in Revit's API context: Raise keeps the argument and raises the external

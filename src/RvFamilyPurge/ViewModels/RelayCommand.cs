@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
 
-namespace xb3040c4bbe38a72e
+namespace RvFamilyPurge.ViewModels
 {
     public class RelayCommand : ICommand
     {

@@ -1,4 +1,4 @@
-namespace x672665911842c64b
+namespace PurgeTypes
 {
     public enum ProgressStatus
     {

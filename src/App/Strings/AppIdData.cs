@@ -1,4 +1,4 @@
-namespace x6a756b2e626921dc
+namespace App.Strings
 {
     /// <summary>
     /// The add-in's names for its transactions and its temporary styles, kept hidden from a

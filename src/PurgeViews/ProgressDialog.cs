@@ -4,9 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using PurgeTypes;
 using RevitCore;
-using x672665911842c64b;
 
-namespace x318f93524337b7dc
+namespace PurgeViews
 {
     /// <summary>
     /// Shows how far a purge run has come, with a Cancel button that stops it.

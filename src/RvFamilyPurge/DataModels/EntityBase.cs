@@ -1,6 +1,6 @@
-using xb3040c4bbe38a72e;
+using RvFamilyPurge.ViewModels;
 
-namespace x413990df07749ba2
+namespace RvFamilyPurge.DataModels
 {
     /// <summary>
     /// A data row that tells its view when a property changes.
