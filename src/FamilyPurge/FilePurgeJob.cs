@@ -64,9 +64,9 @@ namespace FamilyPurge
 					// again once PurgeFiles returns or throws.
 					app.FailuresProcessing += FamilyPurgeHelper.OnFailuresProcessing;
 					RvFamilyPurge.App.Core.UiControlledApplication.DialogBoxShowing += FamilyPurgeHelper.OnDialogBoxShowing;
-					PurgeViews.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
-					notificationWindow.xe1ddd7a9308e78fb(RvFamilyPurge.App.Core, LocalizedStrings.GetString90(), list.Count, LocalizedStrings.GetString12(), null, null);
-					RvFamilyPurge.App.Core.T = PurgeTypes.WorkflowState.Processing;
+					PurgeViews.ProgressDialog notificationWindow = RevitCore.RevitUtilities.GetProgressDialog();
+					notificationWindow.Start(RvFamilyPurge.App.Core, LocalizedStrings.GetString90(), list.Count, LocalizedStrings.GetString12(), null, null);
+					RvFamilyPurge.App.Core.WorkflowState = PurgeTypes.WorkflowState.Processing;
 					// True means the batch finished or stopped at the handle limit. False means
 					// the user cancelled.
 					bool flag3;
@@ -88,10 +88,10 @@ namespace FamilyPurge
 					else
 					{
 						RvFamilyPurge.App.Pending = PurgeTypes.PendingAction.Cancelled;
-						RvFamilyPurge.App.Core.T = PurgeTypes.WorkflowState.Cancelled;
+						RvFamilyPurge.App.Core.WorkflowState = PurgeTypes.WorkflowState.Cancelled;
 						FamilyPurgeHelper.AppendLog(LocalizedStrings.GetString92(), null);
 					}
-					notificationWindow.x271e752e7dda3047();
+					notificationWindow.CloseIfOpen();
 					bool flag4 = list2.Any<FamInfo>();
 					if (flag4)
 					{
@@ -119,7 +119,7 @@ namespace FamilyPurge
 
 		private static bool PurgeFiles(List<string> files, List<FamInfo> failed)
 		{
-			PurgeViews.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
+			PurgeViews.ProgressDialog notificationWindow = RevitCore.RevitUtilities.GetProgressDialog();
 			// Compact is set so the saved file is rewritten and shrinks after purging.
 			SaveOptions saveOptions = new SaveOptions
 			{
@@ -136,10 +136,10 @@ namespace FamilyPurge
 				{
 					break;
 				}
-				bool flag2 = notificationWindow.xa87e6872751523b6();
+				bool flag2 = notificationWindow.IsCancelled();
 				if (flag2)
 				{
-					notificationWindow.x271e752e7dda3047();
+					notificationWindow.CloseIfOpen();
 					return false;
 				}
 				FileInfo fileInfo = new FileInfo(text);
@@ -149,14 +149,14 @@ namespace FamilyPurge
 				bool flag3 = !fileInfo.Exists;
 				if (flag3)
 				{
-					notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString93() + fileNameWithoutExtension);
+					notificationWindow.Advance(LocalizedStrings.GetString93() + fileNameWithoutExtension);
 				}
 				else
 				{
 					bool isReadOnly = fileInfo.IsReadOnly;
 					if (isReadOnly)
 					{
-						notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString94() + fileNameWithoutExtension);
+						notificationWindow.Advance(LocalizedStrings.GetString94() + fileNameWithoutExtension);
 					}
 					else
 					{
@@ -170,7 +170,7 @@ namespace FamilyPurge
 						}
 						catch
 						{
-							notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString96() + fileNameWithoutExtension);
+							notificationWindow.Advance(LocalizedStrings.GetString96() + fileNameWithoutExtension);
 							continue;
 						}
 						bool flag5 = !flag4;
@@ -178,7 +178,7 @@ namespace FamilyPurge
 						// upgrades them.
 						if (flag5)
 						{
-							notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString95() + fileNameWithoutExtension);
+							notificationWindow.Advance(LocalizedStrings.GetString95() + fileNameWithoutExtension);
 						}
 						else
 						{
@@ -210,10 +210,10 @@ namespace FamilyPurge
 							FamilyPurgeHelper.AppendLog(LocalizedStrings.GetString97() + fileNameWithoutExtension, null);
 							// The progress update also returns the cancel state, so cancellation
 							// is checked once per file.
-							bool flag7 = notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString98() + fileNameWithoutExtension) == PurgeTypes.ProgressStatus.Cancelled;
+							bool flag7 = notificationWindow.Advance(LocalizedStrings.GetString98() + fileNameWithoutExtension) == PurgeTypes.ProgressStatus.Cancelled;
 							if (flag7)
 							{
-								notificationWindow.x271e752e7dda3047();
+								notificationWindow.CloseIfOpen();
 								return false;
 							}
 							bool flag8 = document == null;
@@ -260,7 +260,7 @@ namespace FamilyPurge
 			{
 				RvFamilyPurge.App.Core.ShowWindow(new ConfirmWindow(), true);
 			}
-			notificationWindow.x271e752e7dda3047();
+			notificationWindow.CloseIfOpen();
 			return true;
 		}
 

@@ -38,10 +38,10 @@ namespace FamilyPurge
 				File.WriteAllText(FamilyPurgeHelper.LogFilePath, FamilyPurgeHelper.GetLogPrefix() + LocalizedStrings.GetString89());
 				app.FailuresProcessing += FamilyPurgeHelper.OnFailuresProcessing;
 				RvFamilyPurge.App.Core.UiControlledApplication.DialogBoxShowing += FamilyPurgeHelper.OnDialogBoxShowing;
-				PurgeViews.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
+				PurgeViews.ProgressDialog notificationWindow = RevitCore.RevitUtilities.GetProgressDialog();
 				// The progress total is the number of ticked families.
-				notificationWindow.xe1ddd7a9308e78fb(RvFamilyPurge.App.Core, LocalizedStrings.GetString90(), RvFamilyPurge.App.Data.FamModel.AllChecked.Count, LocalizedStrings.GetString12(), null, null);
-				RvFamilyPurge.App.Core.T = PurgeTypes.WorkflowState.Processing;
+				notificationWindow.Start(RvFamilyPurge.App.Core, LocalizedStrings.GetString90(), RvFamilyPurge.App.Data.FamModel.AllChecked.Count, LocalizedStrings.GetString12(), null, null);
+				RvFamilyPurge.App.Core.WorkflowState = PurgeTypes.WorkflowState.Processing;
 				bool flag2 = PurgeSelectedFamilies(doc, list);
 				if (flag2)
 				{
@@ -52,10 +52,10 @@ namespace FamilyPurge
 				else
 				{
 					RvFamilyPurge.App.Pending = PurgeTypes.PendingAction.Cancelled;
-					RvFamilyPurge.App.Core.T = PurgeTypes.WorkflowState.Cancelled;
+					RvFamilyPurge.App.Core.WorkflowState = PurgeTypes.WorkflowState.Cancelled;
 					FamilyPurgeHelper.AppendLog(LocalizedStrings.GetString92(), null);
 				}
-				notificationWindow.x271e752e7dda3047();
+				notificationWindow.CloseIfOpen();
 				app.FailuresProcessing -= FamilyPurgeHelper.OnFailuresProcessing;
 				RvFamilyPurge.App.Core.UiControlledApplication.DialogBoxShowing -= FamilyPurgeHelper.OnDialogBoxShowing;
 				bool flag3 = list.Any<FamInfo>();
@@ -82,13 +82,13 @@ namespace FamilyPurge
 
 		private static bool PurgeSelectedFamilies(Autodesk.Revit.DB.Document doc, List<FamInfo> failed)
 		{
-			PurgeViews.ProgressDialog notificationWindow = RevitCore.RevitUtilities.xfaae7cba24429f33();
+			PurgeViews.ProgressDialog notificationWindow = RevitCore.RevitUtilities.GetProgressDialog();
 			ObservableCollection<FamInfo> allChecked = RvFamilyPurge.App.Data?.FamModel?.AllChecked;
 			bool flag = allChecked == null;
 			bool result;
 			if (flag)
 			{
-				notificationWindow.x271e752e7dda3047();
+				notificationWindow.CloseIfOpen();
 				result = false;
 			}
 			else
@@ -103,20 +103,20 @@ namespace FamilyPurge
 					{
 						break;
 					}
-					bool flag3 = notificationWindow.xa87e6872751523b6();
+					bool flag3 = notificationWindow.IsCancelled();
 					if (flag3)
 					{
-						notificationWindow.x271e752e7dda3047();
+						notificationWindow.CloseIfOpen();
 						return false;
 					}
 					FamInfo fam = allChecked[i];
 					bool flag4 = fam == null;
 					if (!flag4)
 					{
-						bool flag5 = notificationWindow.xc7b1c3c93ff8225e(LocalizedStrings.GetString98() + fam.Name) == PurgeTypes.ProgressStatus.Cancelled;
+						bool flag5 = notificationWindow.Advance(LocalizedStrings.GetString98() + fam.Name) == PurgeTypes.ProgressStatus.Cancelled;
 						if (flag5)
 						{
-							notificationWindow.x271e752e7dda3047();
+							notificationWindow.CloseIfOpen();
 							return false;
 						}
 						Element element = null;
@@ -206,7 +206,7 @@ namespace FamilyPurge
 				// Runs after the reloads so that FamCollection entries hold the ids currently
 				// found in the project.
 				RefreshFamilyIds(doc);
-				notificationWindow.x271e752e7dda3047();
+				notificationWindow.CloseIfOpen();
 				result = true;
 			}
 			return result;

@@ -27,7 +27,7 @@ namespace PurgeViews
             cancel.Click += (s, e) =>
             {
                 _cancelled = true;
-                _core.T = WorkflowState.Cancelled;
+                _core.WorkflowState = WorkflowState.Cancelled;
             };
             StackPanel panel = new StackPanel { Margin = new Thickness(10) };
             panel.Children.Add(_text);
@@ -42,7 +42,7 @@ namespace PurgeViews
         /// <summary>
         /// Opens the dialog for a run of total steps; the last two arguments are unused.
         /// </summary>
-        public void xe1ddd7a9308e78fb(RevitUtilities core, string text, int total, string caption, object a, object b)
+        public void Start(RevitUtilities core, string text, int total, string caption, object a, object b)
         {
             _core = core;
             Title = caption;
@@ -55,7 +55,7 @@ namespace PurgeViews
         /// Advances one step and shows the text, then lets the window render and take a Cancel
         /// click.
         /// </summary>
-        public ProgressStatus xc7b1c3c93ff8225e(string text)
+        public ProgressStatus Advance(string text)
         {
             _bar.Value++;
             _text.Text = text;
@@ -63,12 +63,12 @@ namespace PurgeViews
             return _cancelled ? ProgressStatus.Cancelled : ProgressStatus.Running;
         }
 
-        public bool xa87e6872751523b6() => _cancelled;
+        public bool IsCancelled() => _cancelled;
 
         /// <summary>
         /// Closes the dialog; closing it again does nothing.
         /// </summary>
-        public void x271e752e7dda3047()
+        public void CloseIfOpen()
         {
             if (!IsClosed) Close();
         }

@@ -20,7 +20,7 @@ namespace RevitCore
         /// With show, the user sees the message and the add-in's version; the error is traced
         /// either way.
         /// </summary>
-        public void x816de0973370c723(Exception exception, string version, bool show)
+        public void Report(Exception exception, string version, bool show)
         {
             Trace.WriteLine(exception);
             if (show) TaskDialog.Show(_core.AppName, exception.Message + Environment.NewLine + version);

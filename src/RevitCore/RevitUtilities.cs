@@ -31,7 +31,7 @@ namespace RevitCore
             AppName = appName;
             RevitVersion = Utils.GetIntendedRevitVersion();
             Addin = new AddinInfo(appName);
-            A = new ErrorReporter(this);
+            ErrorReporter = new ErrorReporter(this);
         }
 
         public UIControlledApplication UiControlledApplication { get; set; }
@@ -47,14 +47,14 @@ namespace RevitCore
         /// </summary>
         public string RevitVersion { get; }
         public LicenseState LicenseState { get; set; }
-        public WorkflowState T { get; set; }
+        public WorkflowState WorkflowState { get; set; }
         public AddinInfo Addin { get; }
-        public ErrorReporter A { get; }
+        public ErrorReporter ErrorReporter { get; }
 
         /// <summary>
         /// The one shared progress dialog; a new one is made once the last one was closed.
         /// </summary>
-        public static ProgressDialog xfaae7cba24429f33()
+        public static ProgressDialog GetProgressDialog()
         {
             if (_progress == null || _progress.IsClosed) _progress = new ProgressDialog();
             return _progress;

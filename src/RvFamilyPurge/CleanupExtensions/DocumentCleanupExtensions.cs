@@ -200,7 +200,7 @@ namespace RvFamilyPurge.CleanupExtensions
         public static void ReportError(this Exception e)
         {
             string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            RvFamilyPurge.App.Core.A.x816de0973370c723(e, version, true);
+            RvFamilyPurge.App.Core.ErrorReporter.Report(e, version, true);
         }
     }
 }
