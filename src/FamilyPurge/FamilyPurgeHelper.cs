@@ -31,11 +31,11 @@ namespace FamilyPurge
 
         #region HideMessage
         /// <summary>
-        /// GetGuiResources imported under another name; flag 1 asks for the count of USER objects
+        /// User32's GetGuiResources; flag 1 asks for the count of USER objects
         /// rather than GDI objects.
         /// </summary>
         [DllImport("User32", EntryPoint = "GetGuiResources")]
-        static private extern int MemoryLeak(this IntPtr hWnd, int uiFlags);
+        static private extern int GetGuiResources(this IntPtr hProcess, int uiFlags);
         
 
         /// <summary>
@@ -620,7 +620,7 @@ namespace FamilyPurge
         public static int GetHandleCount()
         {
             using (Process process = Process.GetCurrentProcess())
-                return MemoryLeak(process.Handle, 1);
+                return GetGuiResources(process.Handle, 1);
         }
 
         /// <summary>
