@@ -35,16 +35,14 @@ namespace FamilyPurge
 			List<string> list = CollectFamilyFiles();
 			// With no matching files, only a message is shown. No log file is created and no
 			// handlers are attached.
-			bool flag = !list.Any<string>();
-			if (flag)
+			if (!list.Any())
 			{
 				MessageBox.Show(LocalizedStrings.GetString84(), LocalizedStrings.GetString12(), MessageBoxButton.OK, MessageBoxImage.Information);
 			}
 			else
 			{
 				// A true result stops the run before any logging or event hooks.
-				bool flag2 = FamilyPurgeHelper.CloseUnviewedFamilyDocuments(_document, app);
-				if (flag2)
+				if (FamilyPurgeHelper.CloseUnviewedFamilyDocuments(_document, app))
 				{
 					MessageBox.Show(LocalizedStrings.GetString85(), LocalizedStrings.GetString12(), MessageBoxButton.OK, MessageBoxImage.Information);
 				}
@@ -69,17 +67,17 @@ namespace FamilyPurge
 					RvFamilyPurge.App.Core.WorkflowState = PurgeTypes.WorkflowState.Processing;
 					// True means the batch finished or stopped at the handle limit. False means
 					// the user cancelled.
-					bool flag3;
+					bool completed;
 					try
 					{
-						flag3 = PurgeFiles(list, list2);
+						completed = PurgeFiles(list, list2);
 					}
 					finally
 					{
 						app.FailuresProcessing -= FamilyPurgeHelper.OnFailuresProcessing;
 						RvFamilyPurge.App.Core.UiControlledApplication.DialogBoxShowing -= FamilyPurgeHelper.OnDialogBoxShowing;
 					}
-					if (flag3)
+					if (completed)
 					{
 						RvFamilyPurge.App.Data.Executed = true;
 						RvFamilyPurge.App.Pending = PurgeTypes.PendingAction.Completed;
@@ -92,8 +90,7 @@ namespace FamilyPurge
 						FamilyPurgeHelper.AppendLog(LocalizedStrings.GetString92(), null);
 					}
 					notificationWindow.CloseIfOpen();
-					bool flag4 = list2.Any<FamInfo>();
-					if (flag4)
+					if (list2.Any())
 					{
 						RvFamilyPurge.App.Core.ShowWindow(new ResultWindow(list2), false);
 					}
@@ -101,15 +98,13 @@ namespace FamilyPurge
 					// open because the document became invalid.
 					foreach (Autodesk.Revit.DB.Document document in app.Documents)
 					{
-						bool isFamilyDocument = document.IsFamilyDocument;
-						if (isFamilyDocument)
+						if (document.IsFamilyDocument)
 						{
 							FamilyPurgeHelper.CloseDocument(document);
 						}
 					}
 					RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.UiApplication);
-					bool flag5 = RvFamilyPurge.App.OpenWindow != null;
-					if (flag5)
+					if (RvFamilyPurge.App.OpenWindow != null)
 					{
 						RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.UiApplication);
 					}
@@ -131,13 +126,11 @@ namespace FamilyPurge
 				// Past the handle limit the remaining files are skipped, and the confirm window
 				// below says so. The result is still true, so the run is recorded as completed
 				// rather than cancelled.
-				bool flag = FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount;
-				if (flag)
+				if (FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount)
 				{
 					break;
 				}
-				bool flag2 = notificationWindow.IsCancelled();
-				if (flag2)
+				if (notificationWindow.IsCancelled())
 				{
 					notificationWindow.CloseIfOpen();
 					return false;
@@ -146,37 +139,33 @@ namespace FamilyPurge
 				string fileNameWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(text);
 				// Missing and read-only files are reported only in the progress dialog, not in the
 				// log.
-				bool flag3 = !fileInfo.Exists;
-				if (flag3)
+				if (!fileInfo.Exists)
 				{
 					notificationWindow.Advance(LocalizedStrings.GetString93() + fileNameWithoutExtension);
 				}
 				else
 				{
-					bool isReadOnly = fileInfo.IsReadOnly;
-					if (isReadOnly)
+					if (fileInfo.IsReadOnly)
 					{
 						notificationWindow.Advance(LocalizedStrings.GetString94() + fileNameWithoutExtension);
 					}
 					else
 					{
-						bool flag4;
+						bool savedInCurrentVersion;
 						try
 						{
 							// Reads the file header without opening the family. A file that cannot
 							// be read is reported and skipped.
-							BasicFileInfo basicFileInfo = BasicFileInfo.Extract(text);
-							flag4 = basicFileInfo.IsSavedInCurrentVersion;
+							savedInCurrentVersion = BasicFileInfo.Extract(text).IsSavedInCurrentVersion;
 						}
 						catch
 						{
 							notificationWindow.Advance(LocalizedStrings.GetString96() + fileNameWithoutExtension);
 							continue;
 						}
-						bool flag5 = !flag4;
 						// Files not saved in the current version are skipped, so saving never
 						// upgrades them.
-						if (flag5)
+						if (!savedInCurrentVersion)
 						{
 							notificationWindow.Advance(LocalizedStrings.GetString95() + fileNameWithoutExtension);
 						}
@@ -186,8 +175,7 @@ namespace FamilyPurge
 							try
 							{
 								document = _application.OpenDocumentFile(text);
-								bool flag6 = document == null;
-								if (flag6)
+								if (document == null)
 								{
 									// A null document is skipped without any report.
 									continue;
@@ -210,30 +198,24 @@ namespace FamilyPurge
 							FamilyPurgeHelper.AppendLog(LocalizedStrings.GetString97() + fileNameWithoutExtension, null);
 							// The progress update also returns the cancel state, so cancellation
 							// is checked once per file.
-							bool flag7 = notificationWindow.Advance(LocalizedStrings.GetString98() + fileNameWithoutExtension) == PurgeTypes.ProgressStatus.Cancelled;
-							if (flag7)
+							if (notificationWindow.Advance(LocalizedStrings.GetString98() + fileNameWithoutExtension) == PurgeTypes.ProgressStatus.Cancelled)
 							{
 								notificationWindow.CloseIfOpen();
 								return false;
 							}
-							bool flag8 = document == null;
-							if (!flag8)
+							if (document != null)
 							{
 								FamilyPurgeHelper.PurgeFamilies(document, familyLoadOptions, null);
 								// If purging leaves the document invalid, it is neither saved nor
 								// closed here.
-								bool flag9 = !document.IsValidObject;
-								if (!flag9)
+								if (document.IsValidObject)
 								{
 									// The file can become read-only while it is open. In that case
 									// the document is closed without saving.
 									string pathName = document.PathName;
-									bool flag10 = !string.IsNullOrEmpty(pathName);
-									if (flag10)
+									if (!string.IsNullOrEmpty(pathName))
 									{
-										FileInfo fileInfo2 = new FileInfo(pathName);
-										bool isReadOnly2 = fileInfo2.IsReadOnly;
-										if (isReadOnly2)
+										if (new FileInfo(pathName).IsReadOnly)
 										{
 											FamilyPurgeHelper.CloseDocument(document);
 											continue;
@@ -255,8 +237,7 @@ namespace FamilyPurge
 					}
 				}
 			}
-			bool flag11 = FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount;
-			if (flag11)
+			if (FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount)
 			{
 				RvFamilyPurge.App.Core.ShowWindow(new ConfirmWindow(), true);
 			}
@@ -270,23 +251,21 @@ namespace FamilyPurge
 			foreach (string path in RvFamilyPurge.App.Data.MainModel.FoldersToPurge)
 			{
 				List<string> list2 = new List<string>();
-				bool purgeSubfolders = RvFamilyPurge.App.Data.MainModel.PurgeSubfolders;
-				if (purgeSubfolders)
+				if (RvFamilyPurge.App.Data.MainModel.PurgeSubfolders)
 				{
 					// Folders are searched one after another and the results are appended without
 					// removing duplicates. With subfolders on, a file under two chosen folders is
 					// processed twice.
-					list2 = Directory.GetFiles(path, LocalizedStrings.GetString99(), System.IO.SearchOption.AllDirectories).ToList<string>();
+					list2 = Directory.GetFiles(path, LocalizedStrings.GetString99(), System.IO.SearchOption.AllDirectories).ToList();
 				}
 				else
 				{
-					list2 = Directory.GetFiles(path, LocalizedStrings.GetString99()).ToList<string>();
+					list2 = Directory.GetFiles(path, LocalizedStrings.GetString99()).ToList();
 				}
-				bool skipBackups = RvFamilyPurge.App.Data.MainModel.SkipBackups;
-				if (skipBackups)
+				if (RvFamilyPurge.App.Data.MainModel.SkipBackups)
 				{
 					// Files with a version suffix count as backups and are dropped.
-					list2 = list2.Where(new Func<string, bool>(file => !FamilyPurgeHelper.HasVersionSuffix(file))).ToList<string>();
+					list2 = list2.Where(file => !FamilyPurgeHelper.HasVersionSuffix(file)).ToList();
 				}
 				list.AddRange(list2);
 			}

@@ -23,8 +23,7 @@ namespace FamilyPurge
 		/// </summary>
 		public static void ExecuteSelected(Autodesk.Revit.DB.Document doc, Autodesk.Revit.ApplicationServices.Application app, UIApplication uiApp)
 		{
-			bool flag = FamilyPurgeHelper.CloseUnviewedFamilyDocuments(doc, app);
-			if (flag)
+			if (FamilyPurgeHelper.CloseUnviewedFamilyDocuments(doc, app))
 			{
 				MessageBox.Show(LocalizedStrings.GetString85(), LocalizedStrings.GetString12(), MessageBoxButton.OK, MessageBoxImage.Information);
 			}
@@ -42,8 +41,7 @@ namespace FamilyPurge
 				// The progress total is the number of ticked families.
 				notificationWindow.Start(RvFamilyPurge.App.Core, LocalizedStrings.GetString90(), RvFamilyPurge.App.Data.FamModel.AllChecked.Count, LocalizedStrings.GetString12(), null, null);
 				RvFamilyPurge.App.Core.WorkflowState = PurgeTypes.WorkflowState.Processing;
-				bool flag2 = PurgeSelectedFamilies(doc, list);
-				if (flag2)
+				if (PurgeSelectedFamilies(doc, list))
 				{
 					RvFamilyPurge.App.Data.Executed = true;
 					RvFamilyPurge.App.Pending = PurgeTypes.PendingAction.Completed;
@@ -58,22 +56,19 @@ namespace FamilyPurge
 				notificationWindow.CloseIfOpen();
 				app.FailuresProcessing -= FamilyPurgeHelper.OnFailuresProcessing;
 				RvFamilyPurge.App.Core.UiControlledApplication.DialogBoxShowing -= FamilyPurgeHelper.OnDialogBoxShowing;
-				bool flag3 = list.Any<FamInfo>();
-				if (flag3)
+				if (list.Any())
 				{
 					RvFamilyPurge.App.Core.ShowWindow(new ResultWindow(list), false);
 				}
 				foreach (Autodesk.Revit.DB.Document document in app.Documents)
 				{
-					bool isFamilyDocument = document.IsFamilyDocument;
-					if (isFamilyDocument)
+					if (document.IsFamilyDocument)
 					{
 						FamilyPurgeHelper.CloseDocument(document);
 					}
 				}
 				RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.UiApplication);
-				bool flag4 = RvFamilyPurge.App.OpenWindow != null;
-				if (flag4)
+				if (RvFamilyPurge.App.OpenWindow != null)
 				{
 					RvFamilyPurge.App.ScanFamilies(RvFamilyPurge.App.Core.UiApplication);
 				}
@@ -84,9 +79,8 @@ namespace FamilyPurge
 		{
 			PurgeViews.ProgressDialog notificationWindow = RevitCore.RevitUtilities.GetProgressDialog();
 			ObservableCollection<FamInfo> allChecked = RvFamilyPurge.App.Data?.FamModel?.AllChecked;
-			bool flag = allChecked == null;
 			bool result;
-			if (flag)
+			if (allChecked == null)
 			{
 				notificationWindow.CloseIfOpen();
 				result = false;
@@ -98,23 +92,19 @@ namespace FamilyPurge
 				{
 					// Past the handle limit the remaining families are skipped; the confirm window
 					// below says so, and the ids are still refreshed.
-					bool flag2 = FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount;
-					if (flag2)
+					if (FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount)
 					{
 						break;
 					}
-					bool flag3 = notificationWindow.IsCancelled();
-					if (flag3)
+					if (notificationWindow.IsCancelled())
 					{
 						notificationWindow.CloseIfOpen();
 						return false;
 					}
 					FamInfo fam = allChecked[i];
-					bool flag4 = fam == null;
-					if (!flag4)
+					if (fam != null)
 					{
-						bool flag5 = notificationWindow.Advance(LocalizedStrings.GetString98() + fam.Name) == PurgeTypes.ProgressStatus.Cancelled;
-						if (flag5)
+						if (notificationWindow.Advance(LocalizedStrings.GetString98() + fam.Name) == PurgeTypes.ProgressStatus.Cancelled)
 						{
 							notificationWindow.CloseIfOpen();
 							return false;
@@ -134,8 +124,7 @@ namespace FamilyPurge
 							AddCleanedItem(fam);
 							continue;
 						}
-						bool flag6 = element == null || !element.IsValidObject;
-						if (flag6)
+						if (element == null || !element.IsValidObject)
 						{
 							fam.Cleaned = true;
 							fam.IsChecked = false;
@@ -144,18 +133,16 @@ namespace FamilyPurge
 						else
 						{
 							Family family = element as Family;
-							bool flag7 = family == null;
 							// Elements that are not families are skipped. They are not marked
 							// cleaned or failed.
-							if (!flag7)
+							if (family != null)
 							{
 								try
 								{
 									// EditFamily opens an editable family document. If it is null
 									// or invalid, the family is skipped without any mark.
 									Autodesk.Revit.DB.Document document = doc.EditFamily(family);
-									bool flag8 = document == null || !document.IsValidObject;
-									if (flag8)
+									if (document == null || !document.IsValidObject)
 									{
 										continue;
 									}
@@ -163,8 +150,7 @@ namespace FamilyPurge
 									{
 										FamilyPurgeHelper.AppendLog(LocalizedStrings.GetString97() + document.Title, null);
 										FamilyPurgeHelper.PurgeFamilies(document, familyLoadOptions, null);
-										bool flag9 = document != null && document.IsValidObject;
-										if (flag9)
+										if (document != null && document.IsValidObject)
 										{
 											try
 											{
@@ -198,8 +184,7 @@ namespace FamilyPurge
 						}
 					}
 				}
-				bool flag10 = FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount;
-				if (flag10)
+				if (FamilyPurgeHelper.GetHandleCount() > FamilyPurgeHelper.MaxHandleCount)
 				{
 					RvFamilyPurge.App.Core.ShowWindow(new ConfirmWindow(), true);
 				}
@@ -214,24 +199,20 @@ namespace FamilyPurge
 
 		public static void RefreshFamilyIds(Autodesk.Revit.DB.Document doc)
 		{
-			bool flag = doc == null || !doc.IsValidObject;
-			if (!flag)
+			if (doc != null && doc.IsValidObject)
 			{
 				Dictionary<string, int> dictionary = new Dictionary<string, int>();
 				// Ids are matched by family name. If two families share a name, the last one
 				// collected wins.
 				foreach (Autodesk.Revit.DB.Family family in new FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.Family)))
 				{
-					string name = family.Name;
-					dictionary[name] = RevitConversions.ElementIdConverter.GetId(family.Id);
+					dictionary[family.Name] = RevitConversions.ElementIdConverter.GetId(family.Id);
 				}
 				foreach (FamInfo famInfo in RvFamilyPurge.App.Data.FamModel.FamCollection)
 				{
-					string name2 = famInfo.Name;
 					int idInt;
 					// Entries whose name is not found keep their old IdInt.
-					bool flag2 = dictionary.TryGetValue(name2, out idInt);
-					if (flag2)
+					if (dictionary.TryGetValue(famInfo.Name, out idInt))
 					{
 						famInfo.IdInt = idInt;
 					}
